@@ -1,0 +1,6 @@
+using Plugin.Controls.FloatingLabelEntry.Enumerations;
+
+namespace Plugin.Controls.FloatingLabelEntry.Base
+{
+    public delegate FloatingLabelEntryState InputValidatorDelegate(string inputValue, string regEx = null);
+}
