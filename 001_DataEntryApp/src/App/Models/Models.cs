@@ -1,5 +1,6 @@
-using SQLite.Net.Attributes;
+using SQLite;
 using System;
+using System.ComponentModel;
 
 namespace DataEntryApp.Models
 {
@@ -340,5 +341,164 @@ namespace DataEntryApp.Models
         public double Min { get; set; }
         public double Max { get; set; }
         public int PositionID { get; set; }
+    }
+
+    /// <summary>
+    /// CombineState: the state of a combine's button on the dashboard.
+    /// </summary>
+    public enum CombineState
+    {
+        ToBeDownloaded = -1,
+        Started = 1,
+        InProgress = 2,
+        IsSynced = 3,
+        Downloading = 4,
+        ToBeSynced = 5
+    }
+
+    /// <summary>
+    /// CombineModel: a combine (try-out event) and the state of its button.
+    /// </summary>
+    public class CombineModel : INotifyPropertyChanged
+    {
+        string _buttonImgSrc;
+        string _lockedImageSrc;
+        bool _isDownloading;
+        int _combineState;
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        /// <summary>
+        /// Gets or sets the combine unique identifier.
+        /// </summary>
+        [PrimaryKey]
+        public string GUID { get; set; }
+
+        public int ID { get; set; }
+        public string CombineName { get; set; }
+        public string Location { get; set; }
+        public string Venue { get; set; }
+        public DateTime CreatedOn { get; set; }
+        public int fkDivisionID { get; set; }
+        public DateTime? DateLocked { get; set; }
+        public string ImageSrc { get; set; }
+        public string DisplayDate { get; set; }
+
+        /// <summary>
+        /// Gets or sets the state (a CombineState value).
+        /// </summary>
+        public int CombineState
+        {
+            get { return _combineState; }
+            set { _combineState = value; OnPropertyChanged("CombineState"); }
+        }
+
+        /// <summary>
+        /// Gets or sets the image of the combine's button.
+        /// </summary>
+        public string ButtonImgSrc
+        {
+            get { return _buttonImgSrc; }
+            set { _buttonImgSrc = value; OnPropertyChanged("ButtonImgSrc"); }
+        }
+
+        /// <summary>
+        /// Gets or sets the lock image, shown when the combine is locked.
+        /// </summary>
+        public string LockedImageSrc
+        {
+            get { return _lockedImageSrc; }
+            set { _lockedImageSrc = value; OnPropertyChanged("LockedImageSrc"); }
+        }
+
+        /// <summary>
+        /// Gets or sets whether the combine's athletes are being downloaded.
+        /// </summary>
+        public bool IsDownloading
+        {
+            get { return _isDownloading; }
+            set { _isDownloading = value; OnPropertyChanged("IsDownloading"); }
+        }
+
+        void OnPropertyChanged(string propertyName)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+    }
+
+    /// <summary>
+    /// AthleteModel: an athlete of a combine and his results.
+    /// </summary>
+    public class AthleteModel : INotifyPropertyChanged
+    {
+        string _selectedTextColor;
+        string _bib;
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        /// <summary>
+        /// Gets or sets the athlete unique identifier.
+        /// </summary>
+        [PrimaryKey]
+        public Guid AthleteGUID { get; set; }
+
+        public int ID { get; set; }
+        public int GridId { get; set; }
+        public string CombinesGUID { get; set; }
+        public string FirstName { get; set; }
+        public string LastName { get; set; }
+        public string AthleteName { get; set; }
+        public int? PositionID { get; set; }
+        public string PositionName { get; set; }
+        public float? VPI { get; set; }
+        public float? Height { get; set; }
+        public float? Reach { get; set; }
+        public float? Vertical { get; set; }
+        public float? Attack { get; set; }
+        public float? Block { get; set; }
+        public float? Swing { get; set; }
+        public float? Agility { get; set; }
+        public float? Acceleration { get; set; }
+        public string ListViewUpperBackgroundColor { get; set; }
+        public string ListViewLowerBackgroundColor { get; set; }
+
+        /// <summary>
+        /// Gets or sets the bib.
+        /// </summary>
+        public string BIB
+        {
+            get { return _bib; }
+            set { _bib = value; OnPropertyChanged("BIB"); }
+        }
+
+        /// <summary>
+        /// Gets or sets the text colour of the athlete's row: selected or not.
+        /// </summary>
+        public string SelectedTextColor
+        {
+            get { return _selectedTextColor; }
+            set { _selectedTextColor = value; OnPropertyChanged("SelectedTextColor"); }
+        }
+
+        void OnPropertyChanged(string propertyName)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+    }
+
+    /// <summary>
+    /// FilterModel: a test whose missing results the athletes list can be filtered by.
+    /// </summary>
+    public class FilterModel
+    {
+        /// <summary>
+        /// Gets or sets the name of the test.
+        /// </summary>
+        public string FilterName { get; set; }
+
+        /// <summary>
+        /// Gets or sets the where condition of the athletes missing the test's result.
+        /// </summary>
+        public string FilterCondition { get; set; }
     }
 }

@@ -8,6 +8,7 @@ namespace DataEntryApp.Views
 	{
 		private sealed partial class ae
 		{
+			object[] parentValues;
 			internal object LoadDataTemplate ()
 			{
 				var cell = new ViewCell ();

@@ -3,7 +3,6 @@ using Xamarin.Forms;
 using DataEntryApp.ViewModels;
 using DataEntryApp.Views;
 using DataEntryApp.Models;
-using DataEntryApp.Events;
 using DLToolkit.Forms.Controls;
 
 

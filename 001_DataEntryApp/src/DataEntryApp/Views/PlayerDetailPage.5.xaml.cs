@@ -8,31 +8,27 @@ using Xfx;
 using Xamarin.Forms.Xaml;
 using Xamarin.Forms;
 using DataEntryApp.DataAccessLayer.HttpRequests;
-using Telerik.XamarinForms.DataVisualization.Behaviors;
-using Telerik.XamarinForms.Common;
-using Telerik.XamarinForms.DataVisualization.PieChart;
-using SQLite.Net.Attributes;
+using SQLite;
 
 namespace DataEntryApp.Views
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class PlayerDetailPage : ContentPage
 	{
-		PlayerDetailViewModel pdViewModel;
-		StackUiLayout pdStack;
+		PlayerDetailVeiwModel pdViewModel;
+		StackLayout pdStack;
 		Object pdlock = new Object ();
 		public int ?selectedPos{ get; set; }
 
-		public PlayerDetailPage (Player player)
+		public PlayerDetailPage (AthleteModel player)
 		{
 			InitializeComponent ();
 			this.BackgroundImage = "background.jpg";
 			this.BackgroundColor = Color.FromRgb (55, 59, 61);
 			this.Icon = "btn_back.png";
 			this.Padding = new Thickness (20, 0, 20, 0);
-			this.pdViewModel = new PlayerDetailViewModel (player);
+			this.pdViewModel = new PlayerDetailVeiwModel (player);
 			BindingContext = pdViewModel;
-			pdStack = new StackUiLayout ();
+			pdStack = new StackLayout ();
 			pdStack.BackgroundColor = Color.FromRgb(17, 33, 45);
 			pdStack.Padding = new Thickness (20, 20, 20, 0);
 
@@ -99,37 +95,37 @@ namespace DataEntryApp.Views
 			finalGradeLabel.SetBinding (Label.TextProperty, new Binding { Path = "FinalGrade", Source = this.BindingContext });
 			completeLabel.SetBinding (Label.TextProperty, new Binding { Path = "Complete", Source = this.BindingContext });
 
-			var templateStack = new StackUiLayout { 
+			var templateStack = new StackLayout { 
 				Orientation = StackOrientation.Horizontal,
 				Padding = new Thickness(0,0,0,2)
 			};
 
 			templateStack.Children.Add (
-				new StackUiLayout {
+				new StackLayout {
 					Orientation = StackOrientation.Vertical,
 					Padding = new Thickness(8,0,8,0),
 					Children = {courseNoLabel,courseTitleLabel}
 				}
 			);
-			templateStack.Children.Add (new StackUiLayout () {
+			templateStack.Children.Add (new StackLayout () {
 				Orientation = StackOrientation.Vertical
 			});
-			templateStack.Children.Add (new StackUiLayout () {
+			templateStack.Children.Add (new StackLayout () {
 				Orientation = StackOrientation.Vertical,
 				Children = { gradeLabel, priorGradeLabel }
 			});
-			templateStack.Children.Add (new StackUiLayout () {
+			templateStack.Children.Add (new StackLayout () {
 				Orientation = StackOrientation.Vertical
 			});
-			templateStack.Children.Add (new StackUiLayout () {
+			templateStack.Children.Add (new StackLayout () {
 				Orientation = StackOrientation.Vertical,
 				Children = { priorGradeLabel }
 			});
-			templateStack.Children.Add (new StackUiLayout () {
+			templateStack.Children.Add (new StackLayout () {
 				Orientation = StackOrientation.Vertical,
 				Children = { finalGradeLabel }
 			});
-			templateStack.Children.Add (new StackUiLayout () {
+			templateStack.Children.Add (new StackLayout () {
 				Orientation = StackOrientation.Vertical,
 				Children = { completeLabel }
 			});

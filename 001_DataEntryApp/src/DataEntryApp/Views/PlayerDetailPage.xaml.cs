@@ -25,6 +25,8 @@ namespace DataEntryApp.Views
 			try
 			{
 				InitializeComponent();
+				PlayerListView.ItemTemplate = new DataTemplate(loadDataTemplateWithConvertMethodFilterPlayer);
+				BenchmarkListView.ItemTemplate = LoadDataTemplate();
 				BenchmarkView.TranslationX = 1000;
 				NoAthleteStack.HeightRequest = App.ScreenHeight;
 				FilterList.HeightRequest = App.ScreenHeight * 0.6;
@@ -62,7 +64,7 @@ namespace DataEntryApp.Views
 
 		private void OnLogOutTapped(object sender, EventArgs args)
 		{
-			DisplayAlert(Resources.AlertTypePopup, Resources.UnspecificAlert, Resources.OkCloseButton);
+			DisplayAlert(Properties.Resources.AlertTypePopup, Properties.Resources.UnspecificAlert, Properties.Resources.OkCloseButton);
 		}
 
 		/// <summary>

@@ -1,6 +1,5 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Telerik.XamarinForms.Common;
 
 namespace DataEntryApp.Views
 {

@@ -6,7 +6,7 @@ using Xamarin.Forms;
 
 namespace DataEntryApp.Data
 {
-    public class DataEntryDatabase<T> : IDisposable where T : class
+    public class DataEntryDatabase<T> : IDisposable where T : class, new()
     {
         /// <summary>
         /// The thread lock
@@ -19,7 +19,7 @@ namespace DataEntryApp.Data
         /// <value>
         /// The database.
         /// </value>
-        SQLite.Net.SQLiteConnection database;
+        SQLite.SQLiteConnection database;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="T:DataEntryApp.Data.DataEntryDatabase"/> class.

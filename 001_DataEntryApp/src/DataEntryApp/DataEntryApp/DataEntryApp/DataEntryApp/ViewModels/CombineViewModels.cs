@@ -15,7 +15,6 @@ using Xamarin.Forms;
 using DataEntryApp.Models;
 using System.Resources;
 using System.Windows.Input;
-using DataEntryApp.Services;
 using System.Net.Http;
 using System.Net;
 using Rg.Plugins.Popup.Extensions;
