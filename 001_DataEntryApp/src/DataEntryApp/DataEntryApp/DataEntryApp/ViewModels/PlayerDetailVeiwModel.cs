@@ -70,6 +70,7 @@ namespace DataEntryApp.ViewModels
         public PlayerDetailVeiwModel(AthleteModel player)
         {
             Player = player;
+            PlayerList = new ObservableCollection<AthleteModel> { player };
         }
 
         public PlayerDetailVeiwModel(List<AthleteModel> selectedCombinePlayerList, INavigation MainPageNav, CombineModel selectedCombine)

@@ -1,0 +1,81 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
+using DataEntryApp;
+using DataEntryApp.Host;
+using Rg.Plugins.Popup.Services;
+using Xamarin.Forms;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace DataEntryApp.Tests
+{
+    /// <summary>
+    /// Plays the device for a test: the API stand-in on loopback, the app started as the head starts
+    /// it in a fresh user data folder, and the console screen a person would use.
+    /// </summary>
+    public sealed class Device
+    {
+        public const string Api = "http://127.0.0.1:5091";
+        static Device() { StartApi(); }
+
+        public Device(string endPoint = Api, bool freshData = true)
+        {
+            if (freshData)
+                Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Path.GetTempPath(), "DataEntryApp.Tests", Guid.NewGuid().ToString("N")));
+            while (Alert.Pending != null) Alert.Pending.Answer(Alert.Pending.Buttons.Last());
+            while (PopupNavigation.PopupStack.Count > 0) PopupNavigation.PopAsync();
+            App = MainActivity.Start(endPoint);
+        }
+
+        public App App { get; }
+        public DeviceScreen.Screen Screen { get; } = new DeviceScreen.Screen();
+
+        public Page Top => DeviceScreen.Screen.Top;
+
+        /// <summary>Runs a screen command on the numbered element whose line holds <paramref name="what"/>.</summary>
+        public void Do(string command, string what, string text = null)
+        {
+            var line = Screen.Render().Split('\n').First(l => l.StartsWith("[") && l.Contains(what));
+            Screen.Do(command + " " + line.Substring(1, line.IndexOf(']') - 1) + (text == null ? "" : " " + text));
+        }
+
+        public void Login(string user, string password)
+        {
+            Do("type", "entry User Name", user);
+            Do("type", "entry Password", password);
+            Do("tap", "button LOGIN");
+        }
+
+        /// <summary>Waits for the alert, checks its message and answers it.</summary>
+        public void Answer(string message, string button = null)
+        {
+            Until(() => Alert.Pending != null);
+            var alert = Alert.Pending;
+            Assert.Equal(message, alert.Message);
+            alert.Answer(button ?? alert.Buttons.Last());
+        }
+
+        public static void Until(Func<bool> condition, int seconds = 20)
+        {
+            for (var end = DateTime.Now.AddSeconds(seconds); !condition(); Thread.Sleep(50))
+                if (DateTime.Now > end)
+                    throw new TimeoutException("The app did not get there in time");
+        }
+
+        static void StartApi()
+        {
+            var api = Assembly.Load("DataEntryApi");
+            new Thread(() => api.EntryPoint.Invoke(null, new object[] { new[] { "--urls", Api } })) { IsBackground = true }.Start();
+            Until(() =>
+            {
+                try { using (new TcpClient("127.0.0.1", 5091)) return true; }
+                catch (SocketException) { return false; }
+            }, 60);
+        }
+    }
+}
