@@ -35,7 +35,7 @@ namespace DataEntryApp.Host
         {
             public SQLiteConnection GetConnection()
             {
-                var folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "DataEntryApp");
+                var folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "DataEntryApp");
                 Directory.CreateDirectory(folder);
                 return new SQLiteConnection(Path.Combine(folder, "DataEntry.db3"));
             }

@@ -166,7 +166,7 @@ namespace Xamarin.Forms
         public IDictionary<string, object> Properties => properties;
 
         /// <summary>The file the properties are kept in: the app's folder of the user's data folder.</summary>
-        string PropertiesFile => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
+        string PropertiesFile => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create),
             GetType().Assembly.GetName().Name, "properties.json");
 
         public Task SavePropertiesAsync()
@@ -175,7 +175,8 @@ namespace Xamarin.Forms
             lock (properties)
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(PropertiesFile));
-                File.WriteAllText(PropertiesFile, JsonSerializer.Serialize(snapshot));
+                File.WriteAllText(PropertiesFile + ".new", JsonSerializer.Serialize(snapshot));
+                File.Move(PropertiesFile + ".new", PropertiesFile, true);
             }
             return Task.CompletedTask;
         }

@@ -43,6 +43,7 @@ namespace DataEntryApp.Tests
             device.Do("tap", "switch");
             device.Login("coach", "combine1");
             Device.Until(() => device.Top is CombinePage);
+            device.Screen.Settle();
             new DataEntryDatabase<MailModel>().InsertItem(new MailModel { AthleteId = 999, EmailAddress = "queued@example.com" });
 
             var next = new Device(freshData: false);
