@@ -135,7 +135,7 @@ namespace DeviceScreen
                     foreach (var cell in list.Cells)
                     {
                         text.AppendLine("[" + Add(c => list.SendItemTapped(cell.BindingContext)) + "] row: " + Describe(cell));
-                        Walk(cell, text, tapsOnly: true);
+                        WalkTaps(cell, text);
                     }
                     break;
             }
@@ -143,7 +143,8 @@ namespace DeviceScreen
                 Walk(child, text);
         }
 
-        void Walk(Element element, StringBuilder text, bool tapsOnly)
+        /// <summary>Only the numbered lines inside a list row, indented under it.</summary>
+        void WalkTaps(Element element, StringBuilder text)
         {
             var inner = new StringBuilder();
             foreach (var child in element.LogicalChildren.ToList())

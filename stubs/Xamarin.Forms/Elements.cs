@@ -247,13 +247,9 @@ namespace Xamarin.Forms
         public override IEnumerable<Element> LogicalChildren => base.LogicalChildren.Append(Content);
     }
 
-    [ContentProperty("Content")]
-    public class ScrollView : Layout
+    public class ScrollView : ContentView
     {
-        View content;
-        public View Content { get => content; set { content = value; if (value != null) value.Parent = this; } }
         public ScrollOrientation Orientation { get; set; }
-        public override IEnumerable<Element> LogicalChildren => base.LogicalChildren.Append(Content);
     }
 
     public class Frame : ContentView
