@@ -1,6 +1,7 @@
 // Stand-in for the combine API server (not the real one): the calls the app makes under
 // /api/PlayerCombine/, worked on the users, divisions, positions, combines and athletes of a JSON data
-// file (data.json beside it, or the file named by --data), read at start and kept in memory.
+// file (data.json beside it, or the file named by --data), kept in memory and read again when the file
+// changes (as an office would change the server's data).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -16,6 +17,7 @@ var app = builder.Build();
 var options = new JsonSerializerOptions { PropertyNamingPolicy = null };
 var dataFile = app.Configuration["data"] ?? Path.Combine(AppContext.BaseDirectory, "data.json");
 var data = JsonSerializer.Deserialize<Data>(File.ReadAllText(dataFile), options);
+var loaded = File.GetLastWriteTimeUtc(dataFile);
 var tokens = new HashSet<string>();
 var sync = new object();
 
@@ -34,6 +36,12 @@ object AthleteJson(Athlete a, Combine c) => new
 app.MapMethods("/api/PlayerCombine/{**call}", new[] { "GET", "POST", "PUT" }, async (HttpRequest request, string call) =>
 {
     call ??= "";
+    lock (sync)
+        if (File.GetLastWriteTimeUtc(dataFile) != loaded)
+        {
+            loaded = File.GetLastWriteTimeUtc(dataFile);
+            data = JsonSerializer.Deserialize<Data>(File.ReadAllText(dataFile), options);
+        }
     var query = request.QueryString.Value ?? "";
     if (call.StartsWith("Activate/"))
     {

@@ -6,6 +6,8 @@ using System.Reflection;
 using System.Threading;
 using DataEntryApp;
 using DataEntryApp.Host;
+using DataEntryApp.Properties;
+using DataEntryApp.ViewModels;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xunit;
@@ -21,13 +23,19 @@ namespace DataEntryApp.Tests
     public sealed class Device
     {
         public const string Api = "http://127.0.0.1:5091";
-        static Device() { StartApi(); }
+        static Device() { StartApi(Api); }
 
         public Device(string endPoint = Api, bool freshData = true)
         {
             if (freshData)
                 Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Path.GetTempPath(), "DataEntryApp.Tests", Guid.NewGuid().ToString("N")));
             while (Alert.Pending != null) Alert.Pending.Answer(Alert.Pending.Buttons.Last());
+            // A fresh start: what the last run of the app subscribed to or flagged goes with it
+            if (Application.Current?.MainPage is NavigationPage last)
+                foreach (var page in last.NavigationStack)
+                    foreach (var message in new[] { Resources.SyncSuccessfullMessage, Resources.SyncFailMessage, Resources.ResetSuccessfullMessage, Resources.UnauthorisedMessage })
+                        MessagingCenter.Unsubscribe<PlayerDetailVeiwModel, string>(page, message);
+            App.IsLoginPopUpVisible = App.fromPlayerDetailPage = CombineViewModel.IsAlreadyDownloading = false;
             while (PopupNavigation.PopupStack.Count > 0) PopupNavigation.PopAsync();
             App = MainActivity.Start(endPoint);
         }
@@ -42,6 +50,21 @@ namespace DataEntryApp.Tests
         {
             var line = Screen.Render().Split('\n').First(l => l.StartsWith("[") && l.Contains(what));
             Screen.Do(command + " " + line.Substring(1, line.IndexOf(']') - 1) + (text == null ? "" : " " + text));
+        }
+
+        /// <summary>The list row that holds <paramref name="what"/> and the line of its button under it.</summary>
+        public string Row(string what)
+        {
+            var lines = Screen.Render().Split('\n').ToList();
+            var row = lines.FindIndex(l => l.StartsWith("[") && l.Contains(what));
+            return row < 0 ? "" : lines[row] + "\n" + lines[row + 1].Trim();
+        }
+
+        /// <summary>Taps the button in the list row that holds <paramref name="what"/>.</summary>
+        public void TapIn(string what)
+        {
+            var button = Row(what).Split('\n')[1];
+            Screen.Do("tap " + button.Substring(1, button.IndexOf(']') - 1));
         }
 
         public void Login(string user, string password)
@@ -67,13 +90,14 @@ namespace DataEntryApp.Tests
                     throw new TimeoutException("The app did not get there in time");
         }
 
-        static void StartApi()
+        /// <summary>Starts an API stand-in on <paramref name="url"/> (more arguments: e.g. its own --data file).</summary>
+        public static void StartApi(string url, params string[] args)
         {
             var api = Assembly.Load("DataEntryApi");
-            new Thread(() => api.EntryPoint.Invoke(null, new object[] { new[] { "--urls", Api } })) { IsBackground = true }.Start();
+            new Thread(() => api.EntryPoint.Invoke(null, new object[] { new[] { "--urls", url }.Concat(args).ToArray() })) { IsBackground = true }.Start();
             Until(() =>
             {
-                try { using (new TcpClient("127.0.0.1", 5091)) return true; }
+                try { using (new TcpClient("127.0.0.1", new Uri(url).Port)) return true; }
                 catch (SocketException) { return false; }
             }, 60);
         }

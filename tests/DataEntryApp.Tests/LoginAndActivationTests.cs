@@ -53,7 +53,7 @@ namespace DataEntryApp.Tests
             next.Do("type", "entry Password", "combine2");
             next.Do("tap", "button LOGIN");
             Device.Until(() => next.Top is CombinePage);
-            Assert.Empty(new DataEntryDatabase<MailModel>().GetItems().Where(m => m.AthleteId == 999));
+            Assert.DoesNotContain(new DataEntryDatabase<MailModel>().GetItems(), m => m.AthleteId == 999);
         }
 
         [Fact]

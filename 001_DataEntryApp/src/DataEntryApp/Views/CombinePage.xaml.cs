@@ -78,11 +78,11 @@ namespace DataEntryApp.Views
                                                 existingItem.DateLocked = combine.DateLocked;
                                                 existingItem.LockedImageSrc = Properties.Resources.LockedImagePath;
 
-                                                dbCombine.UpdateItem(existingItem);
                                                 dbPlayer.DeleteAllPerCombine(combine.GUID);
 
                                                 viewModel.CombineListDataItems.Where(m => m.GUID == combine.GUID).FirstOrDefault().CombineState = -1;
                                                 viewModel.CombineListDataItems.Where(m => m.GUID == combine.GUID).FirstOrDefault().ButtonImgSrc = Properties.Resources.DownloadButtonImagePath;                                               
+                                                dbCombine.UpdateItem(existingItem);
                                             }
                                         }
                                         else if(combine.DateLocked == null)
@@ -92,11 +92,11 @@ namespace DataEntryApp.Views
                                                 existingItem.DateLocked = combine.DateLocked;
                                                 existingItem.LockedImageSrc = null;
 
-                                                dbCombine.UpdateItem(existingItem);
                                                 dbPlayer.DeleteAllPerCombine(combine.GUID);
 
                                                 viewModel.CombineListDataItems.Where(m => m.GUID == combine.GUID).FirstOrDefault().CombineState = -1;
                                                 viewModel.CombineListDataItems.Where(m => m.GUID == combine.GUID).FirstOrDefault().ButtonImgSrc = Properties.Resources.DownloadButtonImagePath;
+                                                dbCombine.UpdateItem(existingItem);
                                             }
                                         }
                                     }

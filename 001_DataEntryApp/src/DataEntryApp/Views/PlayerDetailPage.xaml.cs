@@ -243,6 +243,7 @@ namespace DataEntryApp.Views
 		}
 		private async void OnActionbarBackButton(object sender, EventArgs args)
 		{
+			App.fromPlayerDetailPage = true;
 			await Navigation.PopAsync();
 		}
 		private void OnSearchbarFocused(object sender, EventArgs args)

@@ -1182,13 +1182,11 @@ namespace DataEntryApp.ViewModels
 				DataEntryDatabase<CombineModel> dbCombine = new DataEntryDatabase<CombineModel>();
 
                 //Comparing End Date to Start Date. Start Date must be less or equal to End Date else throw exception
-			    if (StartDate != null && EndDate != null && StartDate > EndDate)
+			    if (StartDate != null && EndDate != null && StartDate > EndDate
+					|| StartDateWindows != null && EndDateWindows != null && StartDateWindows > EndDateWindows)
 				{
-					if (StartDateWindows != null && EndDateWindows != null && StartDateWindows > EndDateWindows)
-					{
                         await Application.Current.MainPage.DisplayAlert(Properties.Resources.AlertTypePopup, Properties.Resources.SearchStartEndDateAlert, Properties.Resources.OkCloseButton);
 						return;
-					}
 				}
 
                 if (devicePlatform == "UWP")
