@@ -1,7 +1,8 @@
 // Stand-in for the device's screen and touch (no renderer): after each step it prints the page a person
 // sees (the top popup, else the top page): its visible labels, entries, buttons, switches, pickers, date
-// pickers, list rows and tappable elements, numbered, and the pending alert. It reads `type N text`,
-// `tap N`, `pick N index`, an alert button's text, `back` and `quit`.
+// pickers, list rows and tappable elements, numbered, and the pending alert; what a translation moved
+// aside is off the screen. It reads `type N text`, `tap N`, `pick N index`, an alert button's text,
+// `back` and `quit`.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -104,7 +105,7 @@ namespace DeviceScreen
 
         void Walk(Element element, StringBuilder text)
         {
-            if (element == null || element is VisualElement visual && !visual.IsVisible)
+            if (element == null || element is VisualElement visual && (!visual.IsVisible || visual.TranslationX != 0))
                 return;
             var taps = (element as View)?.GestureRecognizers.OfType<TapGestureRecognizer>().ToList();
             if (taps != null && taps.Count > 0)

@@ -15,11 +15,11 @@ namespace DataEntryApp.Tests
 {
     public class CombinePageTests
     {
-        const string Denver = "6f1c2a54-0b1e-4c1a-9d7e-1a2b3c4d5e01";
+        internal const string Denver = "6f1c2a54-0b1e-4c1a-9d7e-1a2b3c4d5e01";
         const string Boston = "6f1c2a54-0b1e-4c1a-9d7e-1a2b3c4d5e02";
-        const string Expired = "Your login session has expired. Please login again.";
+        internal const string Expired = "Your login session has expired. Please login again.";
 
-        static Device LoggedIn(string endPoint = Device.Api)
+        internal static Device LoggedIn(string endPoint = Device.Api)
         {
             var device = new Device(endPoint);
             device.Do("tap", "switch");
@@ -31,7 +31,7 @@ namespace DataEntryApp.Tests
         static CombineModel Item(Page page, string guid) =>
             ((CombineViewModel)page.BindingContext).CombineListDataItems.First(m => m.GUID == guid);
 
-        static CombineModel Stored(string guid) => new DataEntryDatabase<CombineModel>().GetItems().First(m => m.GUID == guid);
+        internal static CombineModel Stored(string guid) => new DataEntryDatabase<CombineModel>().GetItems().First(m => m.GUID == guid);
 
         static void SetState(string guid, CombineState state)
         {
@@ -40,7 +40,7 @@ namespace DataEntryApp.Tests
             new DataEntryDatabase<CombineModel>().UpdateItem(combine);
         }
 
-        static void Download(Device device, string row, string button)
+        internal static void Download(Device device, string row, string button)
         {
             device.TapIn(row);
             Device.Until(() => device.Row(row).Contains(button));

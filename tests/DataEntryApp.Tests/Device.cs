@@ -29,8 +29,10 @@ namespace DataEntryApp.Tests
         {
             if (freshData)
                 Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Path.GetTempPath(), "DataEntryApp.Tests", Guid.NewGuid().ToString("N")));
+            // A fresh start: the last run of the app ends its work, and what it subscribed to or flagged goes with it
+            if (Application.Current != null)
+                Screen.Settle();
             while (Alert.Pending != null) Alert.Pending.Answer(Alert.Pending.Buttons.Last());
-            // A fresh start: what the last run of the app subscribed to or flagged goes with it
             if (Application.Current?.MainPage is NavigationPage last)
                 foreach (var page in last.NavigationStack)
                     foreach (var message in new[] { Resources.SyncSuccessfullMessage, Resources.SyncFailMessage, Resources.ResetSuccessfullMessage, Resources.UnauthorisedMessage })

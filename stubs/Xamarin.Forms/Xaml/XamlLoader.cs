@@ -147,6 +147,8 @@ namespace Xamarin.Forms.Xaml
 
         void SetAttribute(object target, string name, string text, XElement element)
         {
+            if (text.StartsWith("{x:Static "))
+                text = Static(text.Substring(10, text.Length - 11).Trim(), element);
             int dot = name.IndexOf('.');
             if (dot > 0)
             {
@@ -232,6 +234,16 @@ namespace Xamarin.Forms.Xaml
             var parts = name.NamespaceName.Substring("clr-namespace:".Length).Split(';');
             var assembly = parts.Length > 1 ? Assembly.Load(parts[1].Substring("assembly=".Length)) : root.GetType().Assembly;
             return assembly.GetType(parts[0] + "." + name.LocalName, true);
+        }
+
+        /// <summary>{x:Static prefix:Type.Member}: the static property's or field's value, as text.</summary>
+        string Static(string member, XElement element)
+        {
+            int dot = member.LastIndexOf('.');
+            var type = ResolveType(TypeName(element, member.Substring(0, dot)));
+            const BindingFlags flags = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
+            var value = type.GetProperty(member.Substring(dot + 1), flags)?.GetValue(null) ?? type.GetField(member.Substring(dot + 1), flags)?.GetValue(null);
+            return Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture);
         }
 
         static string MarkupName(string text)
