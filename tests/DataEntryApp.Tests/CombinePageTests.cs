@@ -63,9 +63,7 @@ namespace DataEntryApp.Tests
         [Fact]
         public void Combines_changed_on_the_server_go_back_to_download_when_the_page_appears_again()
         {
-            var dataFile = Path.GetTempFileName();
-            File.Copy(Path.Combine(AppContext.BaseDirectory, "data.json"), dataFile, true);
-            Device.StartApi("http://127.0.0.1:5092", "--data", dataFile);
+            var dataFile = Device.StartApiOnOwnData("http://127.0.0.1:5092");
             var device = LoggedIn("http://127.0.0.1:5092");
             Download(device, "DENVER", "StartTestBtn");
             device.TapIn("DENVER");

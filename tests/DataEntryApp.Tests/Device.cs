@@ -92,6 +92,15 @@ namespace DataEntryApp.Tests
                     throw new TimeoutException("The app did not get there in time");
         }
 
+        /// <summary>Starts an API stand-in on <paramref name="url"/> on its own copy of the data; answers the copy's path.</summary>
+        public static string StartApiOnOwnData(string url)
+        {
+            var dataFile = Path.GetTempFileName();
+            File.Copy(Path.Combine(AppContext.BaseDirectory, "data.json"), dataFile, true);
+            StartApi(url, "--data", dataFile);
+            return dataFile;
+        }
+
         /// <summary>Starts an API stand-in on <paramref name="url"/> (more arguments: e.g. its own --data file).</summary>
         public static void StartApi(string url, params string[] args)
         {

@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using System.Linq;
 using DataEntryApp.Data;
 using DataEntryApp.Models;
@@ -175,9 +173,7 @@ namespace DataEntryApp.Tests
         [Fact]
         public void Sync_sends_the_results_to_the_server_and_goes_back_to_download()
         {
-            var dataFile = Path.GetTempFileName();
-            File.Copy(Path.Combine(AppContext.BaseDirectory, "data.json"), dataFile, true);
-            Device.StartApi("http://127.0.0.1:5093", "--data", dataFile);
+            Device.StartApiOnOwnData("http://127.0.0.1:5093");
             var (device, _) = Opened(endPoint: "http://127.0.0.1:5093");
             device.Do("tap", "button SYNC");
             device.Answer(Resources.SyncNothingAlert);

@@ -286,10 +286,18 @@ namespace DataEntryApp.ViewModels
         void Store(AthleteModel athlete)
         {
             new DataEntryDatabase<AthleteModel>().UpdateItem(athlete);
-            SelectedCombine.CombineState = (int)CombineState.InProgress;
-            SelectedCombine.ButtonImgSrc = Resources.InProgressButtonImagePath;
-            new DataEntryDatabase<CombineModel>().UpdateItem(SelectedCombine);
+            SetCombineState(CombineState.InProgress, Resources.InProgressButtonImagePath);
             SelectPlayer(athlete);
+        }
+
+        /// <summary>
+        /// Sets and stores the combine's state and the image of its button.
+        /// </summary>
+        void SetCombineState(CombineState state, string buttonImage)
+        {
+            SelectedCombine.CombineState = (int)state;
+            SelectedCombine.ButtonImgSrc = buttonImage;
+            new DataEntryDatabase<CombineModel>().UpdateItem(SelectedCombine);
         }
 
         async void ClosePopUp()
@@ -318,7 +326,6 @@ namespace DataEntryApp.ViewModels
         /// </summary>
         async void Sync()
         {
-            var dbCombine = new DataEntryDatabase<CombineModel>();
             if (SelectedCombine.CombineState != (int)CombineState.InProgress)
             {
                 await Application.Current.MainPage.DisplayAlert(Resources.AlertTypePopup, Resources.SyncNothingAlert, Resources.OkCloseButton);
@@ -329,9 +336,7 @@ namespace DataEntryApp.ViewModels
                 await Application.Current.MainPage.DisplayAlert(Resources.AlertTypePopup, Resources.NoInternetAlert, Resources.OkCloseButton);
                 return;
             }
-            SelectedCombine.CombineState = (int)CombineState.ToBeSynced;
-            SelectedCombine.ButtonImgSrc = Resources.SyncButtonImagePath;
-            dbCombine.UpdateItem(SelectedCombine);
+            SetCombineState(CombineState.ToBeSynced, Resources.SyncButtonImagePath);
 
             var athletes = combinePlayers.Select(m => new UpdateAthleteModel
             {
@@ -357,9 +362,7 @@ namespace DataEntryApp.ViewModels
             }
             else if (result == null)
             {
-                SelectedCombine.CombineState = (int)CombineState.InProgress;
-                SelectedCombine.ButtonImgSrc = Resources.InProgressButtonImagePath;
-                dbCombine.UpdateItem(SelectedCombine);
+                SetCombineState(CombineState.InProgress, Resources.InProgressButtonImagePath);
                 MessagingCenter.Send(this, Resources.SyncFailMessage, SelectedCombine.GUID);
             }
             else
@@ -384,9 +387,7 @@ namespace DataEntryApp.ViewModels
         void ToBeDownloaded(string message)
         {
             new DataEntryDatabase<AthleteModel>().DeleteAllPerCombine(SelectedCombine.GUID);
-            SelectedCombine.CombineState = (int)CombineState.ToBeDownloaded;
-            SelectedCombine.ButtonImgSrc = Resources.DownloadButtonImagePath;
-            new DataEntryDatabase<CombineModel>().UpdateItem(SelectedCombine);
+            SetCombineState(CombineState.ToBeDownloaded, Resources.DownloadButtonImagePath);
             MessagingCenter.Send(this, message, SelectedCombine.GUID);
         }
 
