@@ -51,7 +51,7 @@ app.MapMethods("/api/PlayerCombine/{**call}", new[] { "GET", "POST", "PUT" }, as
     if (call.StartsWith("GetPlayerCombine/"))
     {
         var athlete = data.Athletes.FirstOrDefault(a => a.GridId.ToString() == call.Substring(17));
-        if (athlete == null || athlete.Transcripts.Count == 0)
+        if (athlete == null)
             return Results.NotFound();
         return Results.Json(new { Transcript = new { Transcripts = athlete.Transcripts.Select(t => new { t.Term, Course = new { t.CourseNo } }) } }, options);
     }

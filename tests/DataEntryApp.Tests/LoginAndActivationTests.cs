@@ -73,7 +73,16 @@ namespace DataEntryApp.Tests
             Device.Until(() => device.Top is PlayerDetailPage);
             var page = (PlayerDetailPage)device.Top;
             Device.Until(() => page.FindByName<ListView>("termListView").Header != null);
-            Assert.Contains("70.5", device.Screen.Render());
+            Assert.Contains("Sam Reed", device.Screen.Render());
+            Assert.Contains("row: Ht. | 70.5 | 1 | 70.5 | 0%", device.Screen.Render());
+
+            device.Screen.Do("back");
+            Device.Until(() => device.Top is ActivationPage);
+            device.Do("type", "entry Enter Activation Code", "ACT102");
+            device.Do("tap", "button ACTIVATE");
+            Device.Until(() => device.Top is PlayerDetailPage && device.Top != page);
+            Device.Until(() => device.Top.FindByName<ListView>("termListView").Header != null);
+            Assert.Contains("Alex Moore", device.Screen.Render());
         }
 
         sealed class Finisher : IFinishApp

@@ -22,6 +22,8 @@ namespace DataEntryApp.Views
 		public PlayerDetailPage (AthleteModel player)
 		{
 			InitializeComponent ();
+			PlayerListView.ItemTemplate = new DataTemplate (loadDataTemplateWithConvertMethodFilterPlayer);
+			BenchmarkListView.ItemTemplate = LoadDataTemplate ();
 			this.BackgroundImage = "background.jpg";
 			this.BackgroundColor = Color.FromRgb (55, 59, 61);
 			this.Icon = "btn_back.png";

@@ -70,6 +70,7 @@ namespace DataEntryApp.ViewModels
                     if (response != null)
                     {
                         AthleteModel player = JsonConvert.DeserializeObject<AthleteModel>(response);
+                        player.AthleteName = player.FirstName + " " + player.LastName;
                         await Navigation.PushAsync(new PlayerDetailPage(player));
                     }
                     else
