@@ -1,6 +1,6 @@
 // Stand-in for the device's screen and touch (no renderer): after each step it prints the page a person
 // sees (the top popup, else the top page): its visible labels, entries, buttons, switches, pickers, date
-// pickers, list rows and tappable elements, numbered, and the pending alert; what a translation moved
+// pickers, list headers and rows and tappable elements, numbered, and the pending alert; what a translation moved
 // aside is off the screen. It reads `type N text`, `tap N`, `pick N index`, an alert button's text,
 // `back` and `quit`.
 using System;
@@ -133,6 +133,7 @@ namespace DeviceScreen
                     text.AppendLine("[" + Add(c => { date.Focus(); date.Date = DateTime.Parse(c.Substring(5)); date.Unfocus(); }) + "] date " + date.Date.ToString("yyyy-MM-dd"));
                     break;
                 case ListView list:
+                    Walk(list.Header as Element, text);
                     foreach (var cell in list.Cells)
                     {
                         text.AppendLine("[" + Add(c => list.SendItemTapped(cell.BindingContext)) + "] row: " + Describe(cell));

@@ -106,7 +106,8 @@ namespace Xamarin.Forms
             bindingContext = value;
             List<BindingExpression> applied;
             lock (values) applied = bindings.Values.ToList();
-            foreach (var b in applied)
+            // a binding with its own source does not follow the binding context
+            foreach (var b in applied.Where(b => !b.HasSource))
                 b.Apply();
             OnBindingContextChanged();
             OnPropertyChanged(nameof(BindingContext));
@@ -178,6 +179,8 @@ namespace Xamarin.Forms
         {
             this.target = target; this.property = property; this.binding = binding;
         }
+
+        public bool HasSource => binding.Source != null;
 
         BindingMode Mode => binding.Mode == BindingMode.Default ? property.DefaultBindingMode : binding.Mode;
 

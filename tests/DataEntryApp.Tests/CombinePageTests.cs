@@ -71,14 +71,15 @@ namespace DataEntryApp.Tests
 
             var data = JsonNode.Parse(File.ReadAllText(dataFile));
             var combines = data["Combines"].AsArray();
-            combines[0]["DateLocked"] = "2026-04-01T00:00:00";
-            combines[0]["ChangedOn"] = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+            var denver = combines[0];
+            denver["DateLocked"] = "2026-04-01T00:00:00";
+            denver["ChangedOn"] = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
             var added = combines[1].DeepClone();
             added["ID"] = 13;
             added["GUID"] = "6f1c2a54-0b1e-4c1a-9d7e-1a2b3c4d5e03";
             added["Location"] = "Chicago";
             added["ChangedOn"] = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
-            combines.Add(added);
+            combines.Insert(0, added);
             File.WriteAllText(dataFile, data.ToJsonString());
 
             device.Do("tap", "← BACK");
@@ -88,14 +89,25 @@ namespace DataEntryApp.Tests
             Assert.Equal((int)CombineState.ToBeDownloaded, Stored(Denver).CombineState);
 
             // Next start: the server unlocks it again
-            combines[0]["DateLocked"] = null;
-            combines[0]["ChangedOn"] = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+            denver["DateLocked"] = null;
+            denver["ChangedOn"] = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
             File.WriteAllText(dataFile, data.ToJsonString());
             var next = new Device("http://127.0.0.1:5092", freshData: false);
             next.Do("type", "entry Password", "combine1");
             next.Do("tap", "button LOGIN");
             Device.Until(() => next.Top is CombinePage && Stored(Denver).DateLocked == null);
             Device.Until(() => next.Row("DENVER") != "" && !next.Row("DENVER").Contains("(locked.png)"));
+        }
+
+        [Fact]
+        public void An_empty_division_list_from_the_server_ends_the_division_fetch()
+        {
+            var dataFile = Device.StartApiOnOwnData("http://127.0.0.1:5094");
+            var data = JsonNode.Parse(File.ReadAllText(dataFile));
+            data["Divisions"] = new JsonArray();
+            File.WriteAllText(dataFile, data.ToJsonString());
+            var device = LoggedIn("http://127.0.0.1:5094");
+            Assert.True(((CombineViewModel)device.Top.BindingContext).GetDivisionsFromDBAsync().Wait(TimeSpan.FromSeconds(10)));
         }
 
         [Fact]

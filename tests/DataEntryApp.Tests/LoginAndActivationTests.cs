@@ -75,6 +75,7 @@ namespace DataEntryApp.Tests
             Device.Until(() => page.FindByName<ListView>("termListView").Header != null);
             Assert.Contains("Sam Reed", device.Screen.Render());
             Assert.Contains("row: Ht. | 70.5 | 1 | 70.5 | 0%", device.Screen.Render());
+            Assert.Contains("MATH-101\nBIO-120", device.Screen.Render());
 
             device.Screen.Do("back");
             Device.Until(() => device.Top is ActivationPage);

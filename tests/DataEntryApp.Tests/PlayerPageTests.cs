@@ -168,6 +168,10 @@ namespace DataEntryApp.Tests
             device.Do("tap", "Sam Reed");
             Assert.DoesNotContain("button CLOSE", device.Screen.Render());
             Assert.Equal(new[] { "70.5", "1", "68.25", "50%" }, new[] { model.BenchmarkList[0].Score, model.BenchmarkList[0].Rank, model.BenchmarkList[0].CollegeAvg, model.BenchmarkList[0].PerccentileCollege });
+
+            // A timed test: the fastest ranks first
+            EnterScore(device, "Agility.", "4.9");
+            Assert.Equal(new[] { "1", "50%" }, new[] { model.BenchmarkList[6].Rank, model.BenchmarkList[6].PerccentileCollege });
         }
 
         [Fact]

@@ -9,7 +9,7 @@ namespace DataEntryApp.Customs
     public class CustomDatePicker : DatePicker
     {
         public static readonly BindableProperty NullableDateProperty = BindableProperty.Create(nameof(NullableDate), typeof(DateTime?), typeof(CustomDatePicker), null, BindingMode.TwoWay,
-            (bindable, oldValue, newValue) =>
+            propertyChanged: (bindable, oldValue, newValue) =>
             {
                 if (newValue != null)
                     ((CustomDatePicker)bindable).Date = (DateTime)newValue;

@@ -66,7 +66,7 @@ namespace DataEntryApp.Views
                                 DataEntryDatabase<CombineModel> dbCombine = new DataEntryDatabase<CombineModel>();
                                 DataEntryDatabase<AthleteModel> dbPlayer = new DataEntryDatabase<AthleteModel>();
 
-                                foreach (var combine in viewModel.CombineListContainer)
+                                foreach (var combine in viewModel.CombineListContainer.ToList())
                                 {
                                     var existingItem = viewModel.CombineListDataItems.Where(m => m.GUID == combine.GUID).FirstOrDefault();
                                     if (existingItem != null)
@@ -104,7 +104,7 @@ namespace DataEntryApp.Views
                                     {
                                         viewModel.CombineListDataItems.Add(combine);
                                         viewModel.CombineListContainer.Add(combine);
-                                        dbCombine.InsertItem(combine);
+                                        dbCombine.UpdateItem(combine);
 
                                         if (await viewModel.GetDivisionsFromAPI() != null)
                                         {
@@ -120,6 +120,7 @@ namespace DataEntryApp.Views
                         catch(Exception ex)
                         {
                             viewModel.IsBusy = false;
+                            Device.BeginInvokeOnMainThread(async () => await DisplayAlert(Properties.Resources.AlertTypePopup, Properties.Resources.UnspecificAlert, Properties.Resources.OkCloseButton));
                         }
                     });
                 }

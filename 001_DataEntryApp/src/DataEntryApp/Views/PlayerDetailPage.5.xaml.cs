@@ -114,7 +114,7 @@ namespace DataEntryApp.Views
 			});
 			templateStack.Children.Add (new StackLayout () {
 				Orientation = StackOrientation.Vertical,
-				Children = { gradeLabel, priorGradeLabel }
+				Children = { gradeLabel }
 			});
 			templateStack.Children.Add (new StackLayout () {
 				Orientation = StackOrientation.Vertical
@@ -132,15 +132,16 @@ namespace DataEntryApp.Views
 				Children = { completeLabel }
 			});
 			List<Transcript> transcriptList = data.Transcript.Transcripts.ToList ();
-			courseNoLabel.Text = "blah";
+			courseNoLabel.Text = null;
 			var tcs = transcriptList.GroupBy (t => t.Term);
 			foreach (var tcGrouping in tcs) {
 				foreach (Transcript tc in tcGrouping) {
-					courseNoLabel.Text = tc.Course.CourseNo;
+					courseNoLabel.Text += (courseNoLabel.Text == null ? "" : "\n") + tc.Course.CourseNo;
 				}
 			}
 
 			columnStack.Children.Add (templateStack);
+			grid.Children.Add (columnStack);
 			 termListView.Header = grid;
 		}
 

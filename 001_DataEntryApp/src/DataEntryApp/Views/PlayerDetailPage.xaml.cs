@@ -47,7 +47,7 @@ namespace DataEntryApp.Views
 			}
 			catch (Exception e)
 			{
-
+				throw;
 			}
 
 		}

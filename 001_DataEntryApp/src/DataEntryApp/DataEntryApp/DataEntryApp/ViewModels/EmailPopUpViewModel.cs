@@ -100,7 +100,7 @@ namespace DataEntryApp.ViewModels
                     }
                     List<MailModel> mailsSentAthletes = await SendMailTrigger(athletesList);
 
-                    if (mailsSentAthletes.Count > 0)
+                    if (mailsSentAthletes.Count == athletesList.Count)
                     {
                         Device.BeginInvokeOnMainThread(async () =>
                         {
@@ -110,6 +110,9 @@ namespace DataEntryApp.ViewModels
                     }
                     else
                     {
+                        //Keep the mails not sent, to send them again later
+                        foreach (MailModel mail in athletesList.FindAll(m => !mailsSentAthletes.Contains(m)))
+                            dbMail.InsertItem(mail);
                         Device.BeginInvokeOnMainThread(async () =>
                         {
                             await Xamarin.Forms.Application.Current.MainPage.DisplayAlert

@@ -3,6 +3,7 @@ using DataEntryApp.Helpers;
 using DataEntryApp.Models;
 using DataEntryApp.Properties;
 using DataEntryApp.Views;
+using System.Threading.Tasks;
 using System.Windows.Input;
 using Xamarin.Forms;
 
@@ -132,10 +133,10 @@ namespace DataEntryApp.ViewModels
                     var response = await RestClient.HttpGetRequestLoginToken(url, user);
                     if (response != null)
                     {
-                        checkLoggedInUser();
+                        await checkLoggedInUser();
                         if (RememberMe == true)
                         {
-                            StoreCredentialsForRememberMe();
+                            await StoreCredentialsForRememberMe();
                         }
                         else if (Application.Current.Properties.ContainsKey("UserName"))
                         {
@@ -179,7 +180,7 @@ namespace DataEntryApp.ViewModels
         /// <summary>
         /// store user entered user name for remember me in the application properties
         /// </summary>
-        private async void StoreCredentialsForRememberMe()
+        private async Task StoreCredentialsForRememberMe()
         {
             Application.Current.Properties["UserName"] = UserName;
             await Xamarin.Forms.Application.Current.SavePropertiesAsync();
@@ -188,7 +189,7 @@ namespace DataEntryApp.ViewModels
         /// <summary>
         /// Delete all local data if the current logged in user and login user is different
         /// </summary>
-        private async void checkLoggedInUser()
+        private async Task checkLoggedInUser()
         {
             DataEntryDatabase<CombineModel> dbCombine = new DataEntryDatabase<CombineModel>();
             DataEntryDatabase<AthleteModel> dbAthlete = new DataEntryDatabase<AthleteModel>();

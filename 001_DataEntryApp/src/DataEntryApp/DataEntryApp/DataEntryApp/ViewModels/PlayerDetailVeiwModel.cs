@@ -213,10 +213,11 @@ namespace DataEntryApp.ViewModels
 
         /// <summary>
         /// The selected athlete's score in a test, his rank among the combine's athletes, the combine's
-        /// average and the share of its athletes below him.
+        /// average and the share of its athletes below him; a timed test ranks the lowest time first.
         /// </summary>
         BenchmarkModel Benchmark(string[] test, int index)
         {
+            var timed = test[0] == "Agility" || test[0] == "Acceleration";
             var property = typeof(AthleteModel).GetProperty(test[0]);
             var score = (float?)property.GetValue(SelectedPlayer);
             var scores = combinePlayers.Select(m => (float?)property.GetValue(m)).Where(m => m != null).Select(m => m.Value).ToList();
@@ -224,9 +225,9 @@ namespace DataEntryApp.ViewModels
             {
                 TestName = test[1],
                 Score = score?.ToString(CultureInfo.InvariantCulture),
-                Rank = score == null ? null : (scores.Count(m => m > score) + 1).ToString(),
+                Rank = score == null ? null : (scores.Count(m => timed ? m < score : m > score) + 1).ToString(),
                 CollegeAvg = scores.Count == 0 ? null : scores.Average().ToString("0.##", CultureInfo.InvariantCulture),
-                PerccentileCollege = score == null ? null : (scores.Count(m => m < score) * 100 / scores.Count) + "%",
+                PerccentileCollege = score == null ? null : (scores.Count(m => timed ? m > score : m < score) * 100 / scores.Count) + "%",
                 StackBackgroundColor = index % 2 == 0 ? Resources.BenchmarkStackDefaultBackgroundColor : Resources.BenchmarkStackAlternateBackgroundColor
             };
         }

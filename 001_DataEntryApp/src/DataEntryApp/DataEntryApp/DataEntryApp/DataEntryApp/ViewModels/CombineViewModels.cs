@@ -544,8 +544,8 @@ namespace DataEntryApp.ViewModels
 
                     if (JsonResult != null && JsonResult != "Unauthorized") 
                     {
-                        //Timestamp to save for combines
-                        Application.Current.Properties["combineTimeStamp"] = ConvertToEpochTimestamp().ToString();
+                        //Timestamp to save for combines, once they are stored
+                        String newTimestamp = ConvertToEpochTimestamp().ToString();
 
                         //Deserialize json data into Observable Collection class.
                         ObservableCollection<CombineModel> combineListContainer = JsonConvert.DeserializeObject<ObservableCollection<CombineModel>>(JsonResult);
@@ -581,6 +581,7 @@ namespace DataEntryApp.ViewModels
                                 updatedCombines.Add(combine);
                             }
 
+                            Application.Current.Properties["combineTimeStamp"] = newTimestamp;
                             return new ObservableCollection<CombineModel>(updatedCombines);
                         }
                         else 
@@ -600,6 +601,7 @@ namespace DataEntryApp.ViewModels
                                 }
                             }
                             
+                            Application.Current.Properties["combineTimeStamp"] = newTimestamp;
                             return new ObservableCollection<CombineModel>(dbCombine.GetItems());
                         }
                     }
@@ -642,14 +644,14 @@ namespace DataEntryApp.ViewModels
 
                     if (JsonResult != null && JsonResult != "Unauthorized")
                     {
+                        //Deserialize json data into Observable Collection class.
+                        ObservableCollection<DivisionModel> divisionListContainer = JsonConvert.DeserializeObject<ObservableCollection<DivisionModel>>(JsonResult);
+
                         //If data exists in DB, remove all DB data.
                         if (DivisionElements.Count() > 0)
                         {
                             dbDivision.DeleteAll();
                         }
-
-                        //Deserialize json data into Observable Collection class.
-                        ObservableCollection<DivisionModel> divisionListContainer = JsonConvert.DeserializeObject<ObservableCollection<DivisionModel>>(JsonResult);
 
 
                         foreach (DivisionModel item in divisionListContainer)
@@ -718,14 +720,14 @@ namespace DataEntryApp.ViewModels
 
                     if (JsonResult != null && JsonResult != "Unauthorized")
                     {
+                        //Deserialize json data into Observable Collection class.
+                        ObservableCollection<BasePositionModel> basePositionListContainer = JsonConvert.DeserializeObject<ObservableCollection<BasePositionModel>>(JsonResult);
+
                         //If data exists in DB, remove all DB data.
                         if (PositionElements.Count() > 0)
                         {
                             dbBasePosition.DeleteAll();
                         }
-
-                        //Deserialize json data into Observable Collection class.
-                        ObservableCollection<BasePositionModel> basePositionListContainer = JsonConvert.DeserializeObject<ObservableCollection<BasePositionModel>>(JsonResult);
 
 
                         foreach (BasePositionModel item in basePositionListContainer)
@@ -821,7 +823,7 @@ namespace DataEntryApp.ViewModels
                 else
                 {
                     //Get Divisions from Api
-                    if (await GetDivisionsFromAPI() != null)
+                    if ((await GetDivisionsFromAPI())?.Count > 0)
                     {
                         //If data found from Api, again find into database.
                         await GetDivisionsFromDBAsync();
@@ -1014,7 +1016,7 @@ namespace DataEntryApp.ViewModels
                                             CombineListDataItems.Where(m => m.GUID == combine.GUID).FirstOrDefault().CombineState = (int)CombineState.ToBeDownloaded;
                                             CombineListDataItems.Where(m => m.GUID == combine.GUID).FirstOrDefault().ButtonImgSrc = Properties.Resources.DownloadButtonImagePath;
                                             CombineListDataItems.Where(m => m.GUID == combine.GUID).FirstOrDefault().IsDownloading = false;
-                                            await Application.Current.MainPage.DisplayAlert(Properties.Resources.AlertTypePopup, Properties.Resources.UnspecificAlert, Properties.Resources.OkCloseButton);
+                                            Device.BeginInvokeOnMainThread(async () => await Application.Current.MainPage.DisplayAlert(Properties.Resources.AlertTypePopup, Properties.Resources.UnspecificAlert, Properties.Resources.OkCloseButton));
                                         }
                                     }
                                 });
@@ -1189,6 +1191,9 @@ namespace DataEntryApp.ViewModels
 						return;
 				}
 
+                //The picked division: the picker lists the stored divisions after "Select Division"
+                int divisionID = DivisionIndex > 0 ? new DataEntryDatabase<DivisionModel>().GetItems().ElementAt(DivisionIndex - 1).ID : 0;
+
                 if (devicePlatform == "UWP")
 				{
                     searchedCombines = dbCombine.GetItems()
@@ -1199,7 +1204,7 @@ namespace DataEntryApp.ViewModels
                                         || (String.IsNullOrEmpty(m.Venue) && !String.IsNullOrEmpty(CombineName) ? false : m.Venue.ToLower().Contains(CombineName.ToLower().Trim()))))
                                             && (StartDateWindows == null || m.CreatedOn.Date >= Convert.ToDateTime(StartDateWindows).Date)
                                                 && (EndDateWindows == null || m.CreatedOn.Date <= Convert.ToDateTime(EndDateWindows).Date)
-                                                    && (DivisionIndex == 0 || m.fkDivisionID == DivisionIndex))
+                                                    && (DivisionIndex == 0 || m.fkDivisionID == divisionID))
                                                         .OrderByDescending(m => m.CreatedOn);
 				}
 				else 
@@ -1212,7 +1217,7 @@ namespace DataEntryApp.ViewModels
                                         || (String.IsNullOrEmpty(m.Venue) && !String.IsNullOrEmpty(CombineName) ? false : m.Venue.ToLower().Contains(CombineName.ToLower().Trim()))))
                                             && (StartDate == null || m.CreatedOn.Date >= Convert.ToDateTime(StartDate).Date)
                                                 && (EndDate == null || m.CreatedOn.Date <= Convert.ToDateTime(EndDate).Date)
-                                                    && (DivisionIndex == 0 || m.fkDivisionID == DivisionIndex))
+                                                    && (DivisionIndex == 0 || m.fkDivisionID == divisionID))
                                                         .OrderByDescending(m => m.CreatedOn);
 				}
 
