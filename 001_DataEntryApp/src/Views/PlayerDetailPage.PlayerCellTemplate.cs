@@ -6,7 +6,7 @@ namespace DataEntryApp.Views
 {
 	public partial class PlayerDetailPage : ContentPage 
 	{
-		private sealed partial class ae
+		private sealed partial class PlayerCellTemplate
 		{
 			object[] parentValues;
 			internal object LoadDataTemplate ()
