@@ -394,7 +394,7 @@ namespace DataEntryApp.ViewModels
             UserName = App.UserName;
 
             StartDateWindows = new DateTime(2000, 1, 1);//Set default date in windows phone
-            EndDateWindows = (DateTime)DateTime.Now;
+            EndDateWindows = DateTime.Now;
 
             OnLogoutTapped = new Command(() => 
             {
@@ -1038,9 +1038,8 @@ namespace DataEntryApp.ViewModels
 
 							CombineViewModel.IsAlreadyDownloading = false;
 						}
-						catch(Exception exNew)
+						catch(Exception)
 						{
-							string errorMessages = exNew.Message;
 							combine.IsDownloading = false;
                             combine.CombineState = (int)CombineState.ToBeDownloaded;
                             combine.ButtonImgSrc = Properties.Resources.DownloadButtonImagePath;
@@ -1121,9 +1120,8 @@ namespace DataEntryApp.ViewModels
 				}
 
 			}
-			catch (Exception exLatest) 
+			catch (Exception) 
 			{
-                string errorMessage = exLatest.Message;
                 IsBusy = false;
 
                 CombineViewModel.IsAlreadyDownloading = false;
@@ -1149,9 +1147,8 @@ namespace DataEntryApp.ViewModels
                 return new List<AthleteModel>(dbPlayer.GetItems().Where(m => m.CombinesGUID == selectedCombineGuid).ToList().OrderBy(m => ToSortBibAlphanumerically(m.BIB)));
 
 			}
-			catch (Exception exp) 
+			catch (Exception) 
 			{
-                string errorMessage = exp.Message;
                 await Application.Current.MainPage.DisplayAlert(Properties.Resources.AlertTypePopup, Properties.Resources.UnspecificAlert, Properties.Resources.OkCloseButton);
 				return null;
 			}
@@ -1235,9 +1232,8 @@ namespace DataEntryApp.ViewModels
                 }
                 isSearched = true;
             }
-			catch (Exception e)
+			catch (Exception)
 			{
-				string m = e.Message;
                 await Application.Current.MainPage.DisplayAlert(Properties.Resources.AlertTypePopup, Properties.Resources.UnspecificAlert, Properties.Resources.OkCloseButton);
                 return;
 			}
@@ -1339,9 +1335,8 @@ namespace DataEntryApp.ViewModels
                 //Navigte to login page
                 await Navigation.PushAsync(new LoginPage());
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string m = ex.Message;
                 await Application.Current.MainPage.DisplayAlert(Properties.Resources.AlertTypePopup, Properties.Resources.UnspecificAlert, Properties.Resources.OkCloseButton);
             }
 		}

@@ -109,17 +109,17 @@ namespace DataEntryApp.ViewModels
                         /*Enhancment#492 - when user login while the combine sharing process is in-progress state,the button should be inprogress full sized circle
                          * if the status is in local completed state then set the download button on that */
                         DataEntryDatabase<CombineModel> database = new DataEntryDatabase<CombineModel>();
-                        foreach (CombineModel item in database.GetItems().Where(m => m.CombineState == 4 || m.CombineState == 5 || m.IsDownloading == true).ToList())
+                        foreach (CombineModel item in database.GetItems().Where(m => m.CombineState == (int)CombineState.Downloading || m.CombineState == (int)CombineState.ToBeSynced || m.IsDownloading == true).ToList())
                         {
-                            if (item.CombineState == 4)
+                            if (item.CombineState == (int)CombineState.Downloading)
                             {
-                                item.CombineState = -1;
+                                item.CombineState = (int)CombineState.ToBeDownloaded;
                                 item.ButtonImgSrc = "Images/downloadButton.png";
                                 item.IsDownloading = false;
                             }
-                            else if (item.CombineState == 5)
+                            else if (item.CombineState == (int)CombineState.ToBeSynced)
                             {
-                                item.CombineState = 2;
+                                item.CombineState = (int)CombineState.InProgress;
                                 item.ButtonImgSrc = "Images/in_progressButton.png";
                                 item.IsDownloading = false;
                             }

@@ -23,7 +23,7 @@ namespace DataEntryApp.Views
             InitializeComponent();
             Padding = new Thickness(0, Device.OnPlatform(20,0,0), 0, 0);
             NavigationPage.SetHasNavigationBar(this, false);
-            BindingContext = new CombineViewModel(Navigation, Device.RuntimePlatform.ToString());
+            BindingContext = new CombineViewModel(Navigation, Device.RuntimePlatform);
         }
 
         /// <summary>
@@ -80,7 +80,7 @@ namespace DataEntryApp.Views
 
                                                 dbPlayer.DeleteAllPerCombine(combine.GUID);
 
-                                                viewModel.CombineListDataItems.Where(m => m.GUID == combine.GUID).FirstOrDefault().CombineState = -1;
+                                                viewModel.CombineListDataItems.Where(m => m.GUID == combine.GUID).FirstOrDefault().CombineState = (int)CombineState.ToBeDownloaded;
                                                 viewModel.CombineListDataItems.Where(m => m.GUID == combine.GUID).FirstOrDefault().ButtonImgSrc = Properties.Resources.DownloadButtonImagePath;                                               
                                                 dbCombine.UpdateItem(existingItem);
                                             }
@@ -94,7 +94,7 @@ namespace DataEntryApp.Views
 
                                                 dbPlayer.DeleteAllPerCombine(combine.GUID);
 
-                                                viewModel.CombineListDataItems.Where(m => m.GUID == combine.GUID).FirstOrDefault().CombineState = -1;
+                                                viewModel.CombineListDataItems.Where(m => m.GUID == combine.GUID).FirstOrDefault().CombineState = (int)CombineState.ToBeDownloaded;
                                                 viewModel.CombineListDataItems.Where(m => m.GUID == combine.GUID).FirstOrDefault().ButtonImgSrc = Properties.Resources.DownloadButtonImagePath;
                                                 dbCombine.UpdateItem(existingItem);
                                             }
@@ -157,7 +157,7 @@ namespace DataEntryApp.Views
                 {
                     await DisplayAlert(Properties.Resources.AlertTypePopup, Properties.Resources.SyncAlert, Properties.Resources.OkCloseButton);
                     
-                    viewModel.CombineListDataItems.Where(m => m.GUID == arg).FirstOrDefault().CombineState = -1;
+                    viewModel.CombineListDataItems.Where(m => m.GUID == arg).FirstOrDefault().CombineState = (int)CombineState.ToBeDownloaded;
                     viewModel.CombineListDataItems.Where(m => m.GUID == arg).FirstOrDefault().ButtonImgSrc = Properties.Resources.DownloadButtonImagePath;
 
                     MessagingCenter.Unsubscribe<PlayerDetailVeiwModel, string>(this, Properties.Resources.SyncSuccessfullMessage);
@@ -172,7 +172,7 @@ namespace DataEntryApp.Views
                 {
                     await DisplayAlert(Properties.Resources.AlertTypePopup, Properties.Resources.SyncUnsuccessfullAlert, Properties.Resources.OkCloseButton);
                             
-                    viewModel.CombineListDataItems.Where(m => m.GUID == arg).FirstOrDefault().CombineState = 2;
+                    viewModel.CombineListDataItems.Where(m => m.GUID == arg).FirstOrDefault().CombineState = (int)CombineState.InProgress;
                     viewModel.CombineListDataItems.Where(m => m.GUID == arg).FirstOrDefault().ButtonImgSrc = Properties.Resources.InProgressButtonImagePath;
 
                     MessagingCenter.Unsubscribe<PlayerDetailVeiwModel, string>(this, Properties.Resources.SyncSuccessfullMessage);
@@ -183,7 +183,7 @@ namespace DataEntryApp.Views
 
             MessagingCenter.Subscribe<PlayerDetailVeiwModel, string>(this, Properties.Resources.ResetSuccessfullMessage, (sender, arg) =>
             {
-                viewModel.CombineListDataItems.Where(m => m.GUID == arg).FirstOrDefault().CombineState = -1;
+                viewModel.CombineListDataItems.Where(m => m.GUID == arg).FirstOrDefault().CombineState = (int)CombineState.ToBeDownloaded;
                 viewModel.CombineListDataItems.Where(m => m.GUID == arg).FirstOrDefault().ButtonImgSrc = Properties.Resources.DownloadButtonImagePath;
 
                 MessagingCenter.Unsubscribe<PlayerDetailVeiwModel, string>(this, Properties.Resources.ResetSuccessfullMessage);
@@ -201,7 +201,7 @@ namespace DataEntryApp.Views
                         App.IsLoginPopUpVisible = true;
                     }
 
-                    viewModel.CombineListDataItems.Where(m => m.GUID == arg).FirstOrDefault().CombineState = 2;
+                    viewModel.CombineListDataItems.Where(m => m.GUID == arg).FirstOrDefault().CombineState = (int)CombineState.InProgress;
                     viewModel.CombineListDataItems.Where(m => m.GUID == arg).FirstOrDefault().ButtonImgSrc = Properties.Resources.InProgressButtonImagePath;
 
                     MessagingCenter.Unsubscribe<PlayerDetailVeiwModel, string>(this, Properties.Resources.UnauthorisedMessage);
